@@ -59,14 +59,14 @@ public class ConstantsTest
     [Trait("Category", "Unit")]
     public void TestExplorerName()
     {
-        Assert.Equal("explorer", "explorer");
+        Assert.Equal("explorer", Constants.IgnoreWinExplorerName);
     }
 
     [Fact(DisplayName = "Check that the notification process name is correct")]
     [Trait("Category", "Unit")]
     public void TestNotificationHostName()
     {
-        Assert.Equal("ShellExperienceHost", "ShellExperienceHost");
+        Assert.Equal("ShellExperienceHost", Constants.IgnoreMailNotification);
     }
 
     [Fact(DisplayName = "Ensure that all User Experience or Read more links are reachable")]
@@ -99,27 +99,27 @@ public class ConstantsTest
     public void TestOutlookSupported()
     {
         // The match is exact and case-sensitive, so the name must be stored in upper case.
-        Assert.Contains(Constants.SupportedApps, e => e.Name.Equals("OUTLOOK"));
+        Assert.Contains(Constants.SupportedApps, e => e.ProcessName.Equals("OUTLOOK"));
     }
 
     [Fact(DisplayName = "Test that Word is marked as supported")]
     [Trait("Category", "Unit")]
     public void TestWordSupported()
     {
-        Assert.Contains(Constants.SupportedApps, e => e.Name.Equals("WINWORD"));
+        Assert.Contains(Constants.SupportedApps, e => e.ProcessName.Equals("WINWORD"));
     }
 
     [Fact(DisplayName = "Test that Notepad is marked as supported")]
     [Trait("Category", "Unit")]
     public void TestNotepadSupported()
     {
-        Assert.Contains(Constants.SupportedApps, e => e.Name.Equals("NOTEPAD"));
+        Assert.Contains(Constants.SupportedApps, e => e.ProcessName.Equals("NOTEPAD"));
     }
 
     [Fact(DisplayName = "Test that Wordpad is marked as supported")]
     [Trait("Category", "Unit")]
     public void TestWordpadpadSupported()
     {
-        Assert.Contains(Constants.SupportedApps, e => e.Name.Equals("WORDPAD"));
+        Assert.Contains(Constants.SupportedApps, e => e.ProcessName.Equals("WORDPAD"));
     }
 }

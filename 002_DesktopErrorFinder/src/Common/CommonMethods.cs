@@ -129,7 +129,7 @@ namespace DesktopErrorFinder.Common
 
         public static bool IsSupportedApp(string processName)
         {
-            return Constants.SupportedApps.Any(x => x.Name.EqualTo(processName));
+            return Constants.SupportedApps.Any(x => x.ProcessName.EqualTo(processName));
         }
 
         public static List<Models.Language> GetDefaultLanguages()
@@ -140,8 +140,8 @@ namespace DesktopErrorFinder.Common
             // exists and the existing name is kept.
             Constants.DefaultLanguages.ForEach(x =>
             {
-                var name = LocalizationProvider.GetLocalizedString(x.LanguageId);
-                x.LanguageName = (name == x.LanguageId) ? x.LanguageName : name; ;
+                var name = LocalizationProvider.GetLocalizedString(x.LanguageID);
+                x.LanguageName = (name == x.LanguageID) ? x.LanguageName : name; ;
                 languages.Add(x);
             });
             return languages;
@@ -281,7 +281,7 @@ namespace DesktopErrorFinder.Common
                     // Matches by substring of DisplayName, so a short appName can match other
                     // products too.
                     var displayName = subKey.GetValue("DisplayName") as string;
-                    if (!string.IsNullOrEmpty(displayName) && displayName.Contains(appName, StringComparison.OrdinalIgnoreCase))
+                    if (!string.IsNullOrEmpty(displayName) && displayName.IndexOf(appName, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         return true;
                     }
@@ -308,7 +308,7 @@ namespace DesktopErrorFinder.Common
             // redirected pipe buffer fills.
             var standardOutput = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            return standardOutput.Contains(appName, StringComparison.OrdinalIgnoreCase);
+            return standardOutput.IndexOf(appName, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private static bool IsAppxPackageInstalled(string appName)
@@ -328,7 +328,7 @@ namespace DesktopErrorFinder.Common
             process.Start();
             var standardOutput = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            return standardOutput.Contains(appName, StringComparison.OrdinalIgnoreCase);
+            return standardOutput.IndexOf(appName, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         public static bool IsAppInstalled(string appName)

@@ -1,0 +1,7 @@
+namespace DesktopErrorFinder.Common.Models
+{
+    public class EnhanceUserExperienceLinks
+    {
+        public string ProcessName { get; set; }
+    }
+}
