@@ -419,7 +419,7 @@ namespace DesktopErrorFinder.AppSettings
 
         public Language GetMotherTongue()
         {
-            Logger.Trace($"GetMotherTongue {_motherTongue.LanguageID} / {_motherTongue.LanguageName}");
+            Logger.Trace($"GetMotherTongue {_motherTongue?.LanguageID} / {_motherTongue?.LanguageName}");
             return _motherTongue;
         }
 
