@@ -159,9 +159,9 @@ namespace DesktopErrorFinder.UIAccess
             RegisterPropertyChangedListener(element);
 
             if (GetCurrentApplicationName() == Common.Constants.EligibleProcessEnum.OUTLOOK.ToString())
-                _dispatcher.BeginInvoke(SubscribeAdditionalForegroundListener);
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, SubscribeAdditionalForegroundListener);
 
-            _dispatcher.BeginInvoke(() =>
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, () =>
             {
                 SubscribeToScrollChanged();
             });
@@ -170,11 +170,11 @@ namespace DesktopErrorFinder.UIAccess
 
         public void UnRegisterListener()
         {
-            _dispatcher.BeginInvoke(() =>
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, () =>
             {
                 UnsubscribeScrollChanges();
             });
-            _dispatcher.BeginInvoke(UnregisterAdditionalForegroundListener);
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, UnregisterAdditionalForegroundListener);
 
             if (isRegister)
             {
