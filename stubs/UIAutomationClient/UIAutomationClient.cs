@@ -4,7 +4,6 @@
 // changes, and their window's moves.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -204,14 +203,18 @@ namespace Interop.UIAutomationClient
             }
         }
 
+        /// <summary>
+        /// The stand-in reads every value live, so a cache request keeps nothing.
+        /// </summary>
         private class CacheRequest : IUIAutomationCacheRequest
         {
-            private readonly List<int> _properties = new List<int>();
-            private readonly List<int> _patterns = new List<int>();
+            public void AddProperty(int propertyId)
+            {
+            }
 
-            public void AddProperty(int propertyId) => _properties.Add(propertyId);
-
-            public void AddPattern(int patternId) => _patterns.Add(patternId);
+            public void AddPattern(int patternId)
+            {
+            }
         }
     }
 }
