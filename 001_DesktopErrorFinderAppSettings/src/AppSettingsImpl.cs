@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
@@ -28,10 +29,14 @@ namespace DesktopErrorFinder.AppSettings
         public AppSettingsImpl()
         {
             // Upgrade carries values over from an earlier version's user config before anything
-            // reads them. Reload and Save then write that merged state out at once.
-            _settings.Upgrade();
-            _settings.Reload();
-            _settings.Save();
+            // reads them, only while this version has no user config of its own, so later changes
+            // are kept. Reload and Save then write that merged state out at once.
+            if (!ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).HasFile)
+            {
+                _settings.Upgrade();
+                _settings.Reload();
+                _settings.Save();
+            }
         }
 
         public event IAppSettings.EventHandler LogoutEvent;
@@ -413,7 +418,7 @@ namespace DesktopErrorFinder.AppSettings
         }
 
         /// <summary>
-        /// First-run defaults: "en" always comes first, then the OS language, then geo-IP languages
+        /// First-run defaults: "en" always comes first, then the OS language if it is a known one, then geo-IP languages
         /// not already listed. Allowed apps end up empty.
         /// </summary>
         private void SetDefaultValue()
@@ -426,7 +431,7 @@ namespace DesktopErrorFinder.AppSettings
             };
 
             var osLanguage = ci.TwoLetterISOLanguageName;
-            var isOsLangExist = Constants.DefaultLanguages.Where(x => x.LanguageID == osLanguage);
+            var isOsLangExist = Constants.DefaultLanguages.Find(x => x.LanguageID == osLanguage);
             // This is a substring test on two-letter ids, so it is true only when the OS language
             // is "en". That keeps English from being added twice.
             var IsOsLangNotInPreferredLang =

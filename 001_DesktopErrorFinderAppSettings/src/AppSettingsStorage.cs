@@ -630,15 +630,13 @@ namespace DesktopErrorFinder.AppSettings
             // The same fallback as ReadMotherTongue: the OS language if it is known, otherwise
             // "de".
             SetMotherTongue(defaultLang?.LanguageID ?? Constants.LanguagesIDForVariants.de.ToString());
-            var checkedLang = Constants.DefaultLanguages.Where(x => x.LanguageID == osLanguage);
+            var checkedLang = Constants.DefaultLanguages.Find(x => x.LanguageID == osLanguage);
 
             // This is a substring test against the list entries. For OS language "de" it is true,
             // so "de" is not added twice.
             bool isContained = preferredLangList.Any(x => x.Contains(osLanguage));
             var geoIpList = GeoIpApi.GetGeoIp();
-            // Where never returns null, so this branch depends only on isContained. The OS
-            // language is added even if it is not a known language; ReadPreferredLanguages later
-            // drops unknown IDs.
+            // The OS language is added only if it is a known language that is not listed yet.
             if (checkedLang != null && !isContained)
             {
                 preferredLangList.Add(osLanguage);

@@ -58,7 +58,10 @@ public class AppSettingsTest : IDisposable
     public void FirstStartWithoutGeoIpServiceKeepsGermanAndTheOsLanguage()
     {
         var settings = new AppSettingsStorage(_container);
-        Assert.Equal(new[] { "de", OsLanguage }.Where(IsKnown).Distinct(), settings.GetAllPreferredLanguages().Select(l => l.LanguageID));
+        var expected = new[] { "de", OsLanguage }.Where(IsKnown).Distinct();
+        Assert.Equal(expected, settings.GetAllPreferredLanguages().Select(l => l.LanguageID));
+        // An OS language that is not a known one is not stored either.
+        Assert.Equal(expected, ((ApplicationDataCompositeValue)_container.Containers["UserLanguages"].Values["preferredLanguages"]).Keys);
     }
 
     [Fact]
