@@ -5,6 +5,7 @@ using NLog;
 using System.Diagnostics;
 using System.Runtime.InteropServices.ComTypes;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using DesktopErrorFinder.UIAccess.model;
 using System.Windows.Threading;
 using DescktopErrorFinder.WindowApi;
@@ -395,10 +396,11 @@ namespace DesktopErrorFinder.UIAccess
             if (text != originalPhrase)
             {
                 // Drops leading characters until the length matches, so a range that picked up
-                // extra text is tested on its tail.
+                // extra text is tested, and replaced, on its tail.
                 while (text.Length > originalPhrase.Length)
                 {
                     text = text.Substring(1, text.Length - 1);
+                    r.MoveEndpointByUnit(TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start, TextUnit.TextUnit_Character, 1);
                 }
 
                 if (text != originalPhrase)
@@ -416,7 +418,7 @@ namespace DesktopErrorFinder.UIAccess
                             {
                                 break;
                             }
-                            return false;
+                            if (t == 4) return false;
                         }
                     }
                     else
@@ -432,7 +434,8 @@ namespace DesktopErrorFinder.UIAccess
             // whatever is selected in the focused window.
             element.SetFocus();
             r.Select();
-            System.Windows.Forms.SendKeys.SendWait(replacement);
+            // Braces make SendKeys type its key and modifier characters as they stand.
+            System.Windows.Forms.SendKeys.SendWait(Regex.Replace(replacement, @"[+^%~(){}\[\]]", "{$0}"));
             return true;
         }
 
@@ -660,9 +663,9 @@ namespace DesktopErrorFinder.UIAccess
                 {
                     var readOnly = textPattern.DocumentRange.GetAttributeValue(UIA_AttributeIds.UIA_IsReadOnlyAttributeId);
 
-                    if (readOnly != null)
+                    if (readOnly != null && bool.TryParse(readOnly.ToString(), out var value))
                     {
-                        bool.TryParse(readOnly.ToString(), out isReadOnly);
+                        isReadOnly = value;
                     }
                 }
             }
@@ -713,7 +716,6 @@ namespace DesktopErrorFinder.UIAccess
         {
             try
             {
-                WinHook.WinEventUnhook(_processWnd);
                 WinHook.WinEventUnhook(_hWinEventHookScrollingStart);
                 WinHook.WinEventUnhook(_hWinEventHookScrollingEnd);
                 WinHook.WinEventUnhook(_hWinEventHookLocationChange);

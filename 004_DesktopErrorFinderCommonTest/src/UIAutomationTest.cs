@@ -155,6 +155,10 @@ public class UIAutomationTest : IDisposable
         Assert.StartsWith("Line 1: Ths is", _box.Text);
         Assert.True(automation.Replace(8, 11, 0, "Ths", "This"));
         Assert.True(WaitFor(() => _box.Text.StartsWith("Line 1: This is a test\nLine 2: Ths is")));
+        // A range that picked up leading characters is narrowed to the phrase at its tail.
+        var second = _box.Text.IndexOf("Ths", StringComparison.Ordinal);
+        Assert.True(automation.Replace(second - 2, second + 3, 0, "Ths", "This"));
+        Assert.True(WaitFor(() => _box.Text.StartsWith("Line 1: This is a test\nLine 2: This is a test\nLine 3: Ths")));
     }
 
     [Fact]
