@@ -87,28 +87,28 @@ public class MatomoAnalyzer : AbstractAnalyzer
     )
     {
         Logger.Info($"Log something to matomo ({actionName})");
-        // Only the user-agent JSON is URL-encoded; action, category, app name and value go in raw,
-        // so characters like '&' or spaces in them would alter the query.
+        // The action, category, app name, value and user-agent JSON are URL-encoded, so characters
+        // like '&' or spaces in them keep to their own field.
         var url =
             $"idsite={SiteId}&rec=1"
             + $"&_id={this.SystemInformation?.Uid}"
-            + $"&action_name={actionName}"
+            + $"&action_name={WebUtility.UrlEncode(actionName)}"
             + $"&apiv={ApiVersion}"
             + $"&uadata={WebUtility.UrlEncode(JsonSerializer.Serialize(_userAgent))}"
             + $"&res={CommonMethods.GetScreenResolutionX()}"
             + $"x{CommonMethods.GetScreenResolutionY()}"
             + $"&rand={DateTimeOffset.Now.ToUnixTimeSeconds()}"
-            + $"&e_c={actionCategory}"
-            + $"&e_a={actionName}";
+            + $"&e_c={WebUtility.UrlEncode(actionCategory)}"
+            + $"&e_a={WebUtility.UrlEncode(actionName)}";
         // Optional fields are omitted entirely when empty rather than sent blank.
         if (!string.IsNullOrEmpty(appName))
         {
-            url += "&e_n=" + appName;
+            url += "&e_n=" + WebUtility.UrlEncode(appName);
         }
 
         if (!string.IsNullOrEmpty(value))
         {
-            url += "&e_v=" + value;
+            url += "&e_v=" + WebUtility.UrlEncode(value);
         }
 
         // With no SystemInformation set, _id and dimension1 are sent with empty values.
