@@ -278,12 +278,15 @@ namespace DesktopErrorFinder.Common
                 });
                 foreach (var subKey in subKeys)
                 {
-                    // Matches by substring of DisplayName, so a short appName can match other
-                    // products too.
-                    var displayName = subKey.GetValue("DisplayName") as string;
-                    if (!string.IsNullOrEmpty(displayName) && displayName.IndexOf(appName, StringComparison.OrdinalIgnoreCase) >= 0)
+                    using (subKey)
                     {
-                        return true;
+                        // Matches by substring of DisplayName, so a short appName can match other
+                        // products too.
+                        var displayName = subKey.GetValue("DisplayName") as string;
+                        if (!string.IsNullOrEmpty(displayName) && displayName.IndexOf(appName, StringComparison.OrdinalIgnoreCase) >= 0)
+                        {
+                            return true;
+                        }
                     }
                 }
             }
@@ -291,7 +294,7 @@ namespace DesktopErrorFinder.Common
         }
         private static bool IsPackageInstalled(string appName)
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -313,7 +316,7 @@ namespace DesktopErrorFinder.Common
 
         private static bool IsAppxPackageInstalled(string appName)
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
