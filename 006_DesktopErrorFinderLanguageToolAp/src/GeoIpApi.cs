@@ -20,11 +20,12 @@ namespace DesktopErrorFinder.LanguageToolApi
       try
       {
         // Blocks on Result, so the caller's thread waits for the whole request.
-        HttpResponseMessage response = new HttpClient(
+        using var httpClient = new HttpClient(
         )
         {
           BaseAddress = new Uri(geoIpApiCheckUrl)
-        }
+        };
+        using HttpResponseMessage response = httpClient
             .GetAsync(geoIpApiCheckUrl).Result;
 
         if (response.IsSuccessStatusCode)
