@@ -418,8 +418,8 @@ namespace DesktopErrorFinder.AppSettings
         }
 
         /// <summary>
-        /// First-run defaults: "en" always comes first, then the OS language if it is a known one, then geo-IP languages
-        /// not already listed. Allowed apps end up empty.
+        /// First-run defaults: "en" always comes first, then the OS language if it is a known one,
+        /// then geo-IP languages not already listed. Allowed apps end up empty.
         /// </summary>
         private void SetDefaultValue()
         {
