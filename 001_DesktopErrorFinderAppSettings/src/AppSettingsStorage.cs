@@ -630,14 +630,12 @@ namespace DesktopErrorFinder.AppSettings
             // The same fallback as ReadMotherTongue: the OS language if it is known, otherwise
             // "de".
             SetMotherTongue(defaultLang?.LanguageID ?? Constants.LanguagesIDForVariants.de.ToString());
-            var checkedLang = Constants.DefaultLanguages.Find(x => x.LanguageID == osLanguage);
-
             // This is a substring test against the list entries. For OS language "de" it is true,
             // so "de" is not added twice.
             bool isContained = preferredLangList.Any(x => x.Contains(osLanguage));
             var geoIpList = GeoIpApi.GetGeoIp();
             // The OS language is added only if it is a known language that is not listed yet.
-            if (checkedLang != null && !isContained)
+            if (defaultLang != null && !isContained)
             {
                 preferredLangList.Add(osLanguage);
             }
