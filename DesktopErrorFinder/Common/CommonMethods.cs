@@ -66,12 +66,13 @@ namespace DesktopErrorFinder.Common
             var r = new List<Rectangle>();
             var splittedGroup = boundingRec.Split(4);
             r.AddRange(
-                splittedGroup.Select(pos => pos.ToList())
-                .Select(position => new { position, width = Convert.ToInt32(position[2]) })  //convert to int
-                .Select(e => new { e, height = Convert.ToInt32(e.position[3]) }) //convert to int
-                .Select(e => new { e, left = Convert.ToInt32(e.e.position[0]) }) //convert to int
-                .Select(e => new { e, top = Convert.ToInt32(e.e.e.position[1]) }) //convert to int
-                .Select(e => ScreenHelper.ScaleForDpi(new Rectangle(e.e.left, e.top, e.e.e.e.width, e.e.e.height)))
+                from pos in splittedGroup
+                let position = pos.ToList()
+                let width = Convert.ToInt32(position[2])  //convert to int
+                let height = Convert.ToInt32(position[3]) //convert to int
+                let left = Convert.ToInt32(position[0]) //convert to int
+                let top = Convert.ToInt32(position[1]) //convert to int
+                select ScreenHelper.ScaleForDpi(new Rectangle(left, top, width, height))
                 );
 
             return r;
@@ -99,8 +100,7 @@ namespace DesktopErrorFinder.Common
 
                 var left = Convert.ToInt32(position[0]); // convert to int
                 var top = Convert.ToInt32(position[1]); // convert to int
-                var r1 = ScreenHelper.ScaleForDpi(new Rectangle(left, top, width, height)); ;
-                r.Add(r1);
+                r.Add(ScreenHelper.ScaleForDpi(new Rectangle(left, top, width, height)));
             }
 
             return r;
@@ -111,10 +111,9 @@ namespace DesktopErrorFinder.Common
 
         public static int ToInt(this double nm)
         {
-            var result = 0;
             // Returns 0 when the rounded text does not parse, as happens for NaN, infinity or
             // values outside the int range. Math.Round uses banker's rounding, so 2.5 becomes 2.
-            int.TryParse((Math.Round(nm)).ToString(), out result);
+            int.TryParse(Math.Round(nm).ToString(), out var result);
             return result;
         }
 
@@ -141,7 +140,7 @@ namespace DesktopErrorFinder.Common
             Constants.DefaultLanguages.ForEach(x =>
             {
                 var name = LocalizationProvider.GetLocalizedString(x.LanguageID);
-                x.LanguageName = (name == x.LanguageID) ? x.LanguageName : name; ;
+                x.LanguageName = (name == x.LanguageID) ? x.LanguageName : name;
                 languages.Add(x);
             });
             return languages;
@@ -154,7 +153,7 @@ namespace DesktopErrorFinder.Common
             Constants.DefaultLanguageVariants.ForEach(x =>
             {
                 var name = LocalizationProvider.GetLocalizedString(x.LanguageVairantId);
-                x.LanguageNameDescription = (name == x.LanguageVairantId) ? x.LanguageNameDescription : name; ;
+                x.LanguageNameDescription = (name == x.LanguageVairantId) ? x.LanguageNameDescription : name;
                 languages.Add(x);
             });
             return languages;
@@ -210,13 +209,12 @@ namespace DesktopErrorFinder.Common
         {
             try
             {
-                var mbs = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
-                var MOC = mbs.Get();
+                var searcher = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
+                var processors = searcher.Get();
 
                 // Only the first processor is read. Any failure, including a missing processor
                 // result or a null ProcessorId, falls back to the fixed identifier below.
-                var processorId = MOC.Cast<ManagementObject>().First()["ProcessorId"].ToString();
-                return processorId;
+                return processors.Cast<ManagementObject>().First()["ProcessorId"].ToString();
             }
             catch
             {
