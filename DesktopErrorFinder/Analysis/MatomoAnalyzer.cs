@@ -30,7 +30,7 @@ public class MatomoAnalyzer : AbstractAnalyzer
     /// request becomes that path plus the query.
     /// </summary>
     private readonly HttpClient _httpClient =
-        new() { BaseAddress = new Uri("https://analytics.example/matomo/piwik.php") };
+        new() { BaseAddress = new Uri(BaseUrl) };
 
     private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -67,8 +67,8 @@ public class MatomoAnalyzer : AbstractAnalyzer
         var name = parameter != "" ? actionName + "_" + parameter : actionName;
         // An explicit category wins; otherwise it is looked up from the bare action name before
         // the parameter suffix.
-        var c = category != "" ? category : FindActionCategory(actionName);
-        Track(name, c, appName, value);
+        var actionCategory = category != "" ? category : FindActionCategory(actionName);
+        Track(name, actionCategory, appName, value);
     }
 
     /*

@@ -13,14 +13,14 @@ internal static class OsDetector
             return "0.0.0";
         }
         // Arms are checked top to bottom, so higher build thresholds must stay before lower ones;
-        // e.g. build 19045 matches the 18362 arm with guard 19041 and yields "10.0.0".
+        // e.g. build 19045 matches the 19041 arm and yields "10.0.0".
         return Environment.OSVersion.Version.Build switch
         {
-            >= 22000 when Environment.OSVersion.Version.Build >= 22621 => "15.0.0", //windows 11 22h2
+            >= 22621 => "15.0.0", //windows 11 22h2
             >= 22000 => "13.0.0", //windows 11
-            >= 18362 when Environment.OSVersion.Version.Build >= 19041 => "10.0.0", //windows 10 20h1
+            >= 19041 => "10.0.0", //windows 10 20h1
             >= 18362 => "8.0.0", //windows 10 19h1
-            >= 17134 when Environment.OSVersion.Version.Build >= 17763 => "7.0.0", //windows 10 1809
+            >= 17763 => "7.0.0", //windows 10 1809
             >= 17134 => "6.0.0", //windows 10 1803
             >= 16299 => "5.0.0", //windows 10 1709
             >= 15063 => "4.0.0", //windows 10 1703
