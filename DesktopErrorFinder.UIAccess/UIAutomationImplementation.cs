@@ -23,7 +23,7 @@ namespace DesktopErrorFinder.UIAccess
         public List<string> SupportedApplication { get; set; } = new();
         public IUIAutomationElement? SupportedElement => element;
         public IUIAutomationElement? CurrentElement => currentElement;
-        private nint? _focusChangedWnd;
+        private nint? _hWinEventHookForeground;
         private int currentProcessId;
         private IUIAutomationElement element;
         private IUIAutomationElement? currentElement;
@@ -31,7 +31,7 @@ namespace DesktopErrorFinder.UIAccess
         private bool isRegister = false;
         private IUIAutomationTextRange? clonedRangeForPosi;
         private int lastmoveForPosi = 0;
-        private IUIAutomationTextRange? uIAutomationTextRange;
+        private IUIAutomationTextRange? searchRange;
         string beforeLtApplication = string.Empty;
         private DateTime LastReplaceTime = DateTime.Now;
         /// <summary>
@@ -98,14 +98,14 @@ namespace DesktopErrorFinder.UIAccess
         {
             try
             {
-                var p = Process.GetProcessById(sender.CurrentProcessId);
+                var process = Process.GetProcessById(sender.CurrentProcessId);
 
-                if (p?.ProcessName == Common.Constants.IgnoreMailNotification)
+                if (process?.ProcessName == Common.Constants.IgnoreMailNotification)
                 {
                     return;
                 }
                 // Ignore consecutive focus changed events
-                if (p.ProcessName == Common.Constants.EligibleProcessEnum.OUTLOOK.ToString())
+                if (process.ProcessName == Common.Constants.EligibleProcessEnum.OUTLOOK.ToString())
                 {
                     // A replace moves focus back into Outlook; focus events within half a second
                     // of it are treated as caused by the replace and dropped.
@@ -114,7 +114,7 @@ namespace DesktopErrorFinder.UIAccess
 
                 // Same-process focus moves are ignored unless the process is listed in
                 // EveryChangeNeedCheck, such as editors where focus shifts between fields.
-                if (sender.CurrentProcessId != currentProcessId || Constants.EveryChangeNeedCheck.Contains(p.ProcessName.ToUpper()))
+                if (sender.CurrentProcessId != currentProcessId || Constants.EveryChangeNeedCheck.Contains(process.ProcessName.ToUpper()))
                 {
                     currentProcessId = sender.CurrentProcessId;
                     // Remembers the last outside application, skipping this program itself and the
@@ -197,7 +197,7 @@ namespace DesktopErrorFinder.UIAccess
             var status = true;
             if (Process.GetProcessById(element.CurrentProcessId).ProcessName == "OUTLOOK")
             {
-                if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals((int)UIA_ControlTypeIds.UIA_EditControlTypeId))
+                if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals(UIA_ControlTypeIds.UIA_EditControlTypeId))
                 {
                     status = Constants.AllowedElements.Contains(element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_NamePropertyId).ToString());
                 }
@@ -219,7 +219,7 @@ namespace DesktopErrorFinder.UIAccess
         private void RegisterWindowMoveListener(IUIAutomationElement element)
         {
             var parentElement = GetParentElement(element);
-            if (parentElement != null && parentElement.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals((int)UIA_ControlTypeIds.UIA_WindowControlTypeId))
+            if (parentElement != null && parentElement.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals(UIA_ControlTypeIds.UIA_WindowControlTypeId))
             {
                 _automationClient.AddAutomationEventHandler(UIA_EventIds.UIA_StructureChangedEventId, parentElement, TreeScope.TreeScope_Element, null, this);
             }
@@ -227,7 +227,7 @@ namespace DesktopErrorFinder.UIAccess
 
         private void RegisterTextChangedListener(IUIAutomationElement element)
         {
-            if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals((int)UIA_ControlTypeIds.UIA_DocumentControlTypeId))
+            if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals(UIA_ControlTypeIds.UIA_DocumentControlTypeId))
             {
                 _automationClient.AddAutomationEventHandler(UIA_EventIds.UIA_Text_TextChangedEventId, element, TreeScope.TreeScope_Element, null, this);
             }
@@ -235,7 +235,7 @@ namespace DesktopErrorFinder.UIAccess
 
         private void RegisterStructureChangedListener(IUIAutomationElement element)
         {
-            if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals((int)UIA_ControlTypeIds.UIA_DocumentControlTypeId))
+            if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals(UIA_ControlTypeIds.UIA_DocumentControlTypeId))
             {
                 _automationClient.AddAutomationEventHandler(UIA_EventIds.UIA_StructureChangedEventId, element, TreeScope.TreeScope_Element, null, this);
             }
@@ -247,10 +247,10 @@ namespace DesktopErrorFinder.UIAccess
         /// </summary>
         private void RegisterPropertyChangedListener(IUIAutomationElement element)
         {
-            if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals((int)UIA_ControlTypeIds.UIA_DocumentControlTypeId))
+            if (element.GetCurrentPropertyValue(UIA_PropertyIds.UIA_ControlTypePropertyId).Equals(UIA_ControlTypeIds.UIA_DocumentControlTypeId))
             {
-                int[] i = { UIA_PropertyIds.UIA_ScrollVerticalScrollPercentPropertyId, UIA_PropertyIds.UIA_ScrollHorizontalScrollPercentPropertyId };
-                _automationClient.AddPropertyChangedEventHandler(element, TreeScope.TreeScope_Element, null, this, i);
+                int[] propertyIds = { UIA_PropertyIds.UIA_ScrollVerticalScrollPercentPropertyId, UIA_PropertyIds.UIA_ScrollHorizontalScrollPercentPropertyId };
+                _automationClient.AddPropertyChangedEventHandler(element, TreeScope.TreeScope_Element, null, this, propertyIds);
             }
         }
 
@@ -284,21 +284,19 @@ namespace DesktopErrorFinder.UIAccess
 
                 if (_automationClient != null && element != null)
                 {
-                    var text = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPattern2Id) as IUIAutomationTextPattern2;
-                    var textOne = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
-                    var value = element.GetCurrentPattern(UIA_PatternIds.UIA_ValuePatternId) as IUIAutomationValuePattern;
+                    var textPattern2 = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPattern2Id) as IUIAutomationTextPattern2;
+                    var textPattern = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
 
-                    if (text != null)
+                    if (textPattern2 != null)
                     {
-                        _textPattern = text;
-                        _currentTextRange = text.DocumentRange;
+                        _textPattern = textPattern2;
+                        _currentTextRange = textPattern2.DocumentRange;
                         currentText = _currentTextRange.GetText(-1);
                     }
-                    if (textOne != null && currentText == string.Empty)
+                    if (textPattern != null && currentText == string.Empty)
                     {
-                        _textPattern = textOne;
-                        _currentTextRange = textOne.DocumentRange;
-                        var range = textOne.GetVisibleRanges();
+                        _textPattern = textPattern;
+                        _currentTextRange = textPattern.DocumentRange;
                         currentText = _currentTextRange.GetText(-1);
                     }
                 }
@@ -322,9 +320,9 @@ namespace DesktopErrorFinder.UIAccess
 
             if (_automationClient != null && element != null)
             {
-                var text = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPattern2Id) as IUIAutomationTextPattern2;
-                var textRange = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
-                var textRangeArray = text != null ? text.GetVisibleRanges() : textRange.GetVisibleRanges();
+                var textPattern2 = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPattern2Id) as IUIAutomationTextPattern2;
+                var textPattern = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
+                var textRangeArray = textPattern2 != null ? textPattern2.GetVisibleRanges() : textPattern.GetVisibleRanges();
 
 
                 if (textRangeArray == null) return list;
@@ -340,9 +338,9 @@ namespace DesktopErrorFinder.UIAccess
 
         public IUIAutomationTextRangeArray GetVisibleRanges()
         {
-            var textRange = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPattern2Id) as IUIAutomationTextPattern2;
-            var textRangeTwo = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
-            return textRange == null ? textRangeTwo.GetVisibleRanges() : textRange.GetVisibleRanges();
+            var textPattern2 = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPattern2Id) as IUIAutomationTextPattern2;
+            var textPattern = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
+            return textPattern2 == null ? textPattern.GetVisibleRanges() : textPattern2.GetVisibleRanges();
         }
 
         /// <summary>
@@ -385,14 +383,13 @@ namespace DesktopErrorFinder.UIAccess
             // Set first so the focus and text events caused by this replace are suppressed for
             // half a second.
             LastReplaceTime = DateTime.Now;
-            var r = _textPattern.GetVisibleRanges().GetElement(visibleRange).Clone();
-            r.Move(TextUnit.TextUnit_Character, start);
+            var range = _textPattern.GetVisibleRanges().GetElement(visibleRange).Clone();
+            range.Move(TextUnit.TextUnit_Character, start);
             // Collapses the range to its start before widening it by end - start characters; e.g.
             // start 4, end 9 selects characters 4 to 8.
-            r.MoveEndpointByRange(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, r, TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start);
-            int inc = end - start;
-            r.MoveEndpointByUnit(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, TextUnit.TextUnit_Character, inc);
-            var text = r.GetText(-1);
+            range.MoveEndpointByRange(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, range, TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start);
+            range.MoveEndpointByUnit(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, TextUnit.TextUnit_Character, end - start);
+            var text = range.GetText(-1);
             if (text != originalPhrase)
             {
                 // Drops leading characters until the length matches, so a range that picked up
@@ -400,7 +397,7 @@ namespace DesktopErrorFinder.UIAccess
                 while (text.Length > originalPhrase.Length)
                 {
                     text = text.Substring(1, text.Length - 1);
-                    r.MoveEndpointByUnit(TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start, TextUnit.TextUnit_Character, 1);
+                    range.MoveEndpointByUnit(TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start, TextUnit.TextUnit_Character, 1);
                 }
 
                 if (text != originalPhrase)
@@ -410,11 +407,10 @@ namespace DesktopErrorFinder.UIAccess
                         // Shifting right by one character to realign a same-length mismatch.
                         for (int t = 0; t < 5; t++)
                         {
-                            r.Move(TextUnit.TextUnit_Character, 1);
-                            r.MoveEndpointByRange(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, r, TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start);
-                            int increment = end - start;
-                            r.MoveEndpointByUnit(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, TextUnit.TextUnit_Character, increment);
-                            if (r.GetText(-1) == originalPhrase)
+                            range.Move(TextUnit.TextUnit_Character, 1);
+                            range.MoveEndpointByRange(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, range, TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start);
+                            range.MoveEndpointByUnit(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, TextUnit.TextUnit_Character, end - start);
+                            if (range.GetText(-1) == originalPhrase)
                             {
                                 break;
                             }
@@ -433,7 +429,7 @@ namespace DesktopErrorFinder.UIAccess
             // Focus and selection must be set before SendWait, because the keystrokes replace
             // whatever is selected in the focused window.
             element.SetFocus();
-            r.Select();
+            range.Select();
             // Braces make SendKeys type its key and modifier characters as they stand.
             System.Windows.Forms.SendKeys.SendWait(Regex.Replace(replacement, @"[+^%~(){}\[\]]", "{$0}"));
             return true;
@@ -454,11 +450,10 @@ namespace DesktopErrorFinder.UIAccess
         {
             if (element != null)
             {
-                var textRange = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
-                var rangeArray = textRange.GetVisibleRanges();
+                var textPattern = element.GetCurrentPattern(UIA_PatternIds.UIA_TextPatternId) as IUIAutomationTextPattern;
+                var rangeArray = textPattern.GetVisibleRanges();
                 if (rangeArray != null)
                 {
-                    var number = rangeArray.Length;
                     return rangeArray.GetElement(0);
                 }
             }
@@ -564,7 +559,7 @@ namespace DesktopErrorFinder.UIAccess
         /// </summary>
         public void ResetDocumentRange()
         {
-            uIAutomationTextRange = _textPattern.DocumentRange;
+            searchRange = _textPattern.DocumentRange;
         }
 
         /// <summary>
@@ -576,10 +571,10 @@ namespace DesktopErrorFinder.UIAccess
             var availablePositions = new List<Rectangle>();
             try
             {
-                var range = uIAutomationTextRange.FindText(originalPhrase, 0, 0);
+                var range = searchRange.FindText(originalPhrase, 0, 0);
                 if (range != null)
                 {
-                    uIAutomationTextRange.MoveEndpointByRange(TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start, range, TextPatternRangeEndpoint.TextPatternRangeEndpoint_End);
+                    searchRange.MoveEndpointByRange(TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start, range, TextPatternRangeEndpoint.TextPatternRangeEndpoint_End);
                     availablePositions = CommonMethods.ConvertToRectangles(range.GetBoundingRectangles());
                     return availablePositions;
                 }
@@ -683,7 +678,7 @@ namespace DesktopErrorFinder.UIAccess
         /// </summary>
         private void SubscribeAdditionalForegroundListener()
         {
-            if (!_focusChangedWnd.HasValue)
+            if (!_hWinEventHookForeground.HasValue)
             {
                 var process = Process.GetProcessById(currentProcessId);
                 if (process == null)
@@ -695,18 +690,17 @@ namespace DesktopErrorFinder.UIAccess
 
                 var currentThreadId = WinHook.GetWindowThread(_processWnd);
 
-                const NativeMethods.SWEH_Events objectCreated = NativeMethods.SWEH_Events.EVENT_SYSTEM_FOREGROUND;
-                _focusChangedWnd = WinHook.WinEventHookOne(objectCreated, _winEventDelegate, (uint)process.Id, currentThreadId);
+                _hWinEventHookForeground = WinHook.WinEventHookOne(NativeMethods.SWEH_Events.EVENT_SYSTEM_FOREGROUND, _winEventDelegate, (uint)process.Id, currentThreadId);
             }
         }
 
         private void UnregisterAdditionalForegroundListener()
         {
-            if (!_focusChangedWnd.HasValue)
+            if (!_hWinEventHookForeground.HasValue)
                 return;
 
-            WinHook.WinEventUnhook(_focusChangedWnd.Value);
-            _focusChangedWnd = null;
+            WinHook.WinEventUnhook(_hWinEventHookForeground.Value);
+            _hWinEventHookForeground = null;
         }
 
         public event Scrolled? ScrollingStart;
@@ -745,8 +739,8 @@ namespace DesktopErrorFinder.UIAccess
                     if (DateTime.Now.Subtract(LastReplaceTime).TotalSeconds > 0.5)
                     {
                         uint processId = WinHook.GetWindowThreadProcessId(hWnd);
-                        var p = Process.GetProcessById(int.Parse(processId.ToString()));
-                        WindowChanged?.Invoke(p.ProcessName, "WindowChanged");
+                        var process = Process.GetProcessById((int)processId);
+                        WindowChanged?.Invoke(process.ProcessName, "WindowChanged");
                         Logger.Info("EVENT_SYSTEM_FOREGROUND");
                     }
 

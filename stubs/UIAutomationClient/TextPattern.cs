@@ -29,10 +29,6 @@ namespace Interop.UIAutomationClient
         void SetFocus();
     }
 
-    public interface IUIAutomationValuePattern
-    {
-    }
-
     public interface IUIAutomationTextPattern
     {
         IUIAutomationTextRange DocumentRange { get; }
