@@ -335,18 +335,18 @@ namespace DesktopErrorFinder.AppSettings
 
         public bool NeedToOpenSettingsScreen()
         {
-            var flag = false;
+            var needToOpen = false;
             _settings.Reload();
             // One-shot flag: the first read that sees true clears and saves it, so later calls
             // return false until it is set again.
             if (_settings.NeedToShowLoginSuccessPopup == true)
             {
-                flag = true;
+                needToOpen = true;
                 _settings.NeedToShowLoginSuccessPopup = false;
                 SaveAndReloadApplication();
             }
 
-            return flag;
+            return needToOpen;
         }
 
         public Guid GetTrayIconGuid()
@@ -434,12 +434,12 @@ namespace DesktopErrorFinder.AppSettings
             var isOsLangExist = Constants.DefaultLanguages.Find(x => x.LanguageID == osLanguage);
             // This is a substring test on two-letter ids, so it is true only when the OS language
             // is "en". That keeps English from being added twice.
-            var IsOsLangNotInPreferredLang =
+            var isOsLangInPreferredLang =
                 preferredLangList.Any(x => x.Contains(osLanguage));
 
             var geoIpListResult = GeoIpApi.GetGeoIp();
 
-            if (isOsLangExist != null && !IsOsLangNotInPreferredLang) preferredLangList.Add(osLanguage);
+            if (isOsLangExist != null && !isOsLangInPreferredLang) preferredLangList.Add(osLanguage);
 
             // The geo-IP list is used only when at least one of its entries is a known language.
             // After that, every entry not already present is appended, not just the known ones.

@@ -102,12 +102,12 @@ namespace DesktopErrorFinder.AppSettings
         private List<Language> ReadPreferredLanguages()
         {
             Logger.Trace("GetAllPreferredLanguages");
-            var dataTableResult = new List<Language>();
+            var languages = new List<Language>();
 
             if (!_localSettings.Containers["UserLanguages"].Values.ContainsKey("preferredLanguages"))
             {
                 // No key yet gives an empty list, not null.
-                return dataTableResult;
+                return languages;
             }
 
             try
@@ -115,7 +115,7 @@ namespace DesktopErrorFinder.AppSettings
                 var preferredLanguages = (ApplicationDataCompositeValue) _localSettings
                     .Containers["UserLanguages"].Values["preferredLanguages"];
 
-                dataTableResult.AddRange(preferredLanguages.Keys
+                languages.AddRange(preferredLanguages.Keys
                     .Where(key => Constants.DefaultLanguages.Any(element => key.Equals(element.LanguageID)))
                     .Select(key => Constants.DefaultLanguages.Find(element => key.Equals(element.LanguageID))));
             }
@@ -126,7 +126,7 @@ namespace DesktopErrorFinder.AppSettings
                 Logger.Debug(ex, "AppSettings-GetAllPreferredLanguages Exception:");
             }
 
-            return dataTableResult;
+            return languages;
         }
 
         private Language ReadMotherTongue()
@@ -277,9 +277,9 @@ namespace DesktopErrorFinder.AppSettings
                 // Created once and persisted, so the tray icon keeps the same ID across starts.
                 _localSettings.Containers["AppSettings"].Values["trayIconGuid"] = Guid.NewGuid();
             }
-            var uid = _localSettings.Containers["AppSettings"].Values["trayIconGuid"].ToString();
+            var guid = _localSettings.Containers["AppSettings"].Values["trayIconGuid"].ToString();
             // A stored value that is not a parsable GUID gives Guid.Empty instead of throwing.
-            return !Guid.TryParse(uid, out var result) ? Guid.Empty : result;
+            return !Guid.TryParse(guid, out var result) ? Guid.Empty : result;
         }
 
         private HotKey ReadHotKey()
@@ -312,15 +312,15 @@ namespace DesktopErrorFinder.AppSettings
 
         private bool ReadHotKeyEnabled()
         {
-            var v = true;
+            var enabled = true;
             if (_localSettings.Containers["AppSettings"].Values.ContainsKey("customShortcutEnabled"))
             {
                 // The stored value is cast straight to bool, unlike the "is bool" checks used for
                 // insider mode and the beta hint.
-                v = (bool)_localSettings.Containers["AppSettings"].Values["customShortcutEnabled"];
+                enabled = (bool)_localSettings.Containers["AppSettings"].Values["customShortcutEnabled"];
             }
-            Logger.Trace($"ReadEditorShortcutEnabled: {v}");
-            return v;
+            Logger.Trace($"ReadEditorShortcutEnabled: {enabled}");
+            return enabled;
         }
 
         private bool ReadInsiderMode()
@@ -407,13 +407,13 @@ namespace DesktopErrorFinder.AppSettings
 
             const string basePathForLanguageVariant = "UserLanguages";
             // Each ID becomes a key of the composite value. A duplicate ID would make Add throw.
-            var tmp = new ApplicationDataCompositeValue();
-            foreach (var t in ids)
+            var languages = new ApplicationDataCompositeValue();
+            foreach (var id in ids)
             {
-                tmp.Add(t, true);
+                languages.Add(id, true);
             }
 
-            _localSettings.Containers[basePathForLanguageVariant].Values["preferredLanguages"] = tmp;
+            _localSettings.Containers[basePathForLanguageVariant].Values["preferredLanguages"] = languages;
             _preferredLanguages = ReadPreferredLanguages();
         }
 
@@ -606,17 +606,17 @@ namespace DesktopErrorFinder.AppSettings
             // for example, bytes 0A FF give "0AFF".
             var rnd = new Random();
 
-            var b = new byte[8];
-            rnd.NextBytes(b);
-            var y = string.Concat(Array.ConvertAll(b, x => x.ToString("X2")));
+            var bytes = new byte[8];
+            rnd.NextBytes(bytes);
+            var uid = string.Concat(Array.ConvertAll(bytes, x => x.ToString("X2")));
 
-            _localSettings.Containers["AppSettings"].Values["uid"] = y;
+            _localSettings.Containers["AppSettings"].Values["uid"] = uid;
 
             // if first create uid, also generate default fallback setting
             GenerateDefaults();
 
 
-            return y;
+            return uid;
         }
 
         private void GenerateDefaults()
