@@ -82,8 +82,8 @@ public class ConstantsTest
         {
             // List.ForEach takes a plain Action, so the request cannot be awaited here and .Result
             // blocks until it completes. GetRawConstantValue only works on const fields.
-            var linkReachableTask = httpClient.GetAsync(fieldInfo.GetRawConstantValue()?.ToString()).Result;
-            if (linkReachableTask.StatusCode != System.Net.HttpStatusCode.OK)
+            var response = httpClient.GetAsync(fieldInfo.GetRawConstantValue()?.ToString()).Result;
+            if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 Assert.Fail(null);
             }
