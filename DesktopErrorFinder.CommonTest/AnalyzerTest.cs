@@ -76,13 +76,13 @@ public class AnalyzerTest
             Assert.Contains(target.Logs, l => l.StartsWith("Trace|HttpConnection error"));
 
             // The event's fields reach the analytics server as they were given.
-            var requests = new List<Uri>();
+            var sent = new TaskCompletionSource<Uri>();
             var recorded = new MatomoAnalyzer { SystemInformation = new SystemInformation("0123456789ABCDEF", "1.0") };
             typeof(MatomoAnalyzer).GetField("_httpClient", BindingFlags.Instance | BindingFlags.NonPublic)!
-                .SetValue(recorded, new HttpClient(new RecordingHandler(requests)) { BaseAddress = new Uri("http://127.0.0.1/matomo/piwik.php") });
+                .SetValue(recorded, new HttpClient(new RecordingHandler(sent)) { BaseAddress = new Uri("http://127.0.0.1/matomo/piwik.php") });
             recorded.TrackEvent(ACTIONS.ACTION_ENABLE_HOTKEY, "Word & Co #1", "ctrl+l", "a=b c");
-            Assert.True(SpinWait.SpinUntil(() => requests.Count > 0, 5000));
-            var query = requests[0].Query.TrimStart('?').Split('&').Select(p => p.Split('='))
+            Assert.True(sent.Task.Wait(5000));
+            var query = sent.Task.Result.Query.TrimStart('?').Split('&').Select(p => p.Split('='))
                 .ToDictionary(p => p[0], p => WebUtility.UrlDecode(p.Length == 2 ? p[1] : ""));
             Assert.Equal(new[] { "enable_hotkey_ctrl+l", "settings", "Word & Co #1", "a=b c" },
                 new[] { query["e_a"], query["e_c"], query["e_n"], query["e_v"] });
@@ -93,11 +93,11 @@ public class AnalyzerTest
         }
     }
 
-    private class RecordingHandler(List<Uri> requests) : HttpMessageHandler
+    private class RecordingHandler(TaskCompletionSource<Uri> sent) : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            requests.Add(request.RequestUri);
+            sent.TrySetResult(request.RequestUri);
             return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK));
         }
     }
