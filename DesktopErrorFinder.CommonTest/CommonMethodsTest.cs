@@ -131,7 +131,7 @@ public class CommonMethodsTest
     {
         var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         var opened = Path.Combine(dir, "opened");
-        File.WriteAllText(Path.Combine(dir, "explorer.exe"), $"#!/bin/sh\necho \"$1\" > {opened}\n");
+        File.WriteAllText(Path.Combine(dir, "explorer.exe"), $"#!/bin/sh\necho \"$1\" > {opened}.part && mv {opened}.part {opened}\n");
         Process.Start("chmod", $"+x {dir}/explorer.exe").WaitForExit();
         var path = Environment.GetEnvironmentVariable("PATH");
         Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
